@@ -2,12 +2,13 @@ namespace TrYama
 {
     /// <summary>
     /// These values are meaningful only when Detection.Ok is true after Detect.
+    /// Apply re-enables Disabled. Removal works from Installed or Disabled.
     /// </summary>
     public enum PatchState
     {
-        NotInstalled, // Bink proxy kurulu değil
-        Installed,    // Etkin
-        Disabled      // Özgün dosya geri alınmış, yedek bekliyor
+        NotInstalled = 0, // Bink proxy kurulu değil
+        Installed = 1,    // Etkin
+        Disabled = 2      // Özgün dosya geri alınmış, yedek bekliyor
     }
     public class Detection
     {

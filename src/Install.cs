@@ -16,10 +16,11 @@ namespace TrYama
     /// </summary>
     internal static class Install
     {
-        public const string PAYLOAD_SHA256 = "c7f5ec09b4eabc745dc3d3c32e623e360bf423bce60833f54907f553bbe0fa17";
-        public const long PAYLOAD_SIZE = 219648;
-        public const string TABLE_SHA256 = "29620b5205499719b3846421ba7d4536a891fcd6fe35649d75c479130fd8c8d0";
-        public const long TABLE_SIZE = 17040978;
+        // The placeholders' values, printed by stubs/make_payload.py.
+        public const string PAYLOAD_SHA256 = "0292bced136099eafccb3a8689df44faa09cff1a703278e9fa04c24f8b0d9f30";
+        public const long PAYLOAD_SIZE = 1024;
+        public const string TABLE_SHA256 = "2339755a6589ac2ba931e9be2d6ac34035af60ab5767ac1de62fc273c08f75d3";
+        public const long TABLE_SIZE = 8;
 
         public const string GameName = "Call of Duty: Black Ops Cold War";
         public const string UninstallerName = "Turkce Yamayi Kaldir.exe";
