@@ -83,8 +83,9 @@ namespace TrYama
             SetButtons(null);
 
             // Each keystroke in the path box starts a new check. The _checkId guard keeps only the
-            // latest one.
-            _path.TextChanged += (s, a) => Check();
+            // latest one. While Run works the box is read-only and no check starts, so the buttons
+            // stay off; the check after Run reads the box.
+            _path.TextChanged += (s, a) => { if (!_path.ReadOnly) Check(); };
             Shown += (s, a) => ScanStores();
         }
 
@@ -194,9 +195,10 @@ namespace TrYama
             if (action == "remove" && MessageBox.Show(this, "Türkçe yama tamamen kaldırılsın mı?", Text, MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes) return;
 
             string dir = _path.Text;
-            // Check re-enables the three action buttons afterwards. Browse is not handled by
-            // SetButtons, so it is re-enabled by hand.
+            // Check re-enables the three action buttons afterwards. Browse and the path box are not
+            // handled by SetButtons, so they are released by hand.
             _apply.Enabled = _disable.Enabled = _remove.Enabled = _browse.Enabled = false;
+            _path.ReadOnly = true;
             _bar.Value = 15;
             SetStatus(Theme.Muted, "Çalışıyor...");
 
@@ -213,6 +215,7 @@ namespace TrYama
                 BeginInvoke(new Action(() =>
                 {
                     _browse.Enabled = true;
+                    _path.ReadOnly = false;
                     _bar.Value = error == null ? 100 : 0;
                     if (error != null) Log("HATA: " + error);
                     // Detects again so the buttons and status match the new patch state.

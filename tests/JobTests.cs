@@ -204,6 +204,29 @@ namespace TrYama.Tests
         }
 
         [Fact]
+        public void SetupWindowKeepsTheButtonsOffWhilePathIsEditedDuringWork()
+        {
+            using (var g = new GameFolder())
+            using (var other = new GameFolder())
+            using (var f = new SetupForm())
+            {
+                f.Show();
+                Button apply = ButtonOf(f, "Yamayı kur");
+                TextBox path = f.Controls.OfType<TextBox>().First(t => !t.Multiline);
+                ThinBar bar = f.Controls.OfType<ThinBar>().Single();
+                bool enabledWhileWorking = false;
+                foreach (Button b in new[] { apply, ButtonOf(f, "Devre dışı bırak"), ButtonOf(f, "Kaldır") })
+                    b.EnabledChanged += (s, a) => enabledWhileWorking |= b.Enabled && bar.Value == 15;
+                path.Text = g.Root;
+                WaitFor(() => apply.Enabled);
+                apply.PerformClick();
+                path.Text = other.Root;
+                WaitFor(() => Install.Detect(g.Root).State == PatchState.Installed && apply.Enabled && bar.Value == 100);
+                Assert.False(enabledWhileWorking);
+            }
+        }
+
+        [Fact]
         public void UninstallerWindowReEnablesADisabledPatch()
         {
             using (var g = new GameFolder())
