@@ -42,7 +42,8 @@ namespace TrYama
         private static HashSet<string> payloadExports;
         /// <summary>
         /// The key combines path, length and last-write ticks, so a file whose size or write time
-        /// changes is hashed again. Entries are never removed.
+        /// changes is hashed again. Entries are never removed. The setup window's checks run on
+        /// pool threads at once, so the cache is used under its lock.
         /// </summary>
         private static readonly Dictionary<string, string> HashCache = new Dictionary<string, string>();
 
@@ -52,14 +53,14 @@ namespace TrYama
             // Example: "D:\G\bink2w64.dll|219648|<ticks>".
             string key = path + "|" + fi.Length + "|" + fi.LastWriteTimeUtc.Ticks;
             string cached;
-            if (HashCache.TryGetValue(key, out cached)) return cached;
+            lock (HashCache) if (HashCache.TryGetValue(key, out cached)) return cached;
             // FileShare.ReadWrite lets the hash be taken while another process holds the file open
             // for writing.
             using (FileStream s = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             using (SHA256 sha = SHA256.Create())
             {
                 string hex = Hex(sha.ComputeHash(s));
-                HashCache[key] = hex;
+                lock (HashCache) HashCache[key] = hex;
                 return hex;
             }
         }
