@@ -109,9 +109,9 @@ namespace TrYama
         private static bool IsOurProxy(string path)
         {
             FileInfo fi = new FileInfo(path);
-            // The 32 MiB cap (33554432 = 32 * 1024 * 1024) avoids loading a large file whole. The
-            // file must begin with "MZ" and contain the backup's base name somewhere in its bytes.
-            if (!fi.Exists || fi.Length > 33554432L) return false;
+            // The 32 MiB cap avoids loading a large file whole. The file must begin with "MZ" and
+            // contain the backup's base name somewhere in its bytes.
+            if (!fi.Exists || fi.Length > 32L * 1024 * 1024) return false;
             byte[] d = File.ReadAllBytes(path);
             if (d.Length < 2 || d[0] != 'M' || d[1] != 'Z') return false;
             for (int i = 0; i + ProxyMarker.Length <= d.Length; i++)
@@ -162,12 +162,12 @@ namespace TrYama
                 // The section table starts after the optional header, whose size is stored at
                 // signature + 20.
                 int table = opt + BitConverter.ToUInt16(pe, e + 20);
-                int exeOff = RvaToOffset(pe, table, sections, exportRva);
-                if (exeOff < 0) return null;
+                int exportOff = RvaToOffset(pe, table, sections, exportRva);
+                if (exportOff < 0) return null;
                 // NumberOfNames is at +24 and AddressOfNames at +32. A count above 65536 is
                 // treated as malformed.
-                int cnt = BitConverter.ToInt32(pe, exeOff + 24);
-                int namesOff = RvaToOffset(pe, table, sections, BitConverter.ToUInt32(pe, exeOff + 32));
+                int cnt = BitConverter.ToInt32(pe, exportOff + 24);
+                int namesOff = RvaToOffset(pe, table, sections, BitConverter.ToUInt32(pe, exportOff + 32));
                 if (cnt < 0 || cnt > 65536 || (cnt > 0 && namesOff < 0)) return null;
                 HashSet<string> names = new HashSet<string>(StringComparer.Ordinal);
                 for (int i = 0; i < cnt; i++)
@@ -243,7 +243,7 @@ namespace TrYama
         {
             if (string.IsNullOrEmpty(dir)) return dir;
             dir = dir.Trim().TrimEnd('\\', '/');
-            try { if (!File.Exists(Path.Combine(dir, "BlackOpsColdWar.exe"))) if (File.Exists(Path.Combine(dir, "Call of Duty Black Ops Cold War\\BlackOpsColdWar.exe"))) return Path.Combine(dir, GameFolder); }
+            try { if (!File.Exists(Path.Combine(dir, Exe))) if (File.Exists(Path.Combine(dir, GameFolder, Exe))) return Path.Combine(dir, GameFolder); }
             catch (ArgumentException) { }
             return dir;
         }
@@ -272,7 +272,7 @@ namespace TrYama
             string tablePath = Path.Combine(d.Root, Table);
             if (!File.Exists(binkPath))
             {
-                d.Message = "bink2w64.dll eksik. Battle.net'te oyunun dişli simgesinden Tara ve Onar'ı çalıştırın.";
+                d.Message = Bink + " eksik. " + Repair + ".";
                 return d;
             }
             bool bakOk = IsCompatibleBink(bakPath);
@@ -280,7 +280,7 @@ namespace TrYama
             // restored over the game file.
             if (File.Exists(bakPath) && !bakOk)
             {
-                d.Message = "Yamanın yedeklediği özgün dosya değişmiş. Battle.net'te oyunun dişli simgesinden Tara ve Onar'ı çalıştırın, sonra " + Backup + " dosyasını silin.";
+                d.Message = "Yamanın yedeklediği özgün dosya değişmiş. " + Repair + ", sonra " + Backup + " dosyasını silin.";
                 return d;
             }
             // A foreign table blocks every action, so its file is never overwritten or deleted.
@@ -293,7 +293,7 @@ namespace TrYama
             {
                 if (!bakOk)
                 {
-                    d.Message = "Yama kurulu ama özgün dosyanın yedeği yok. Battle.net'te oyunun dişli simgesinden Tara ve Onar'ı çalıştırın; bu yamayı kendiliğinden kaldırır.";
+                    d.Message = "Yama kurulu ama özgün dosyanın yedeği yok. " + Repair + "; bu yamayı kendiliğinden kaldırır.";
                     return d;
                 }
                 d.State = PatchState.Installed;
@@ -305,7 +305,7 @@ namespace TrYama
                 d.State = bakOk ? PatchState.Disabled : PatchState.NotInstalled;
             else
             {
-                d.Message = "bink2w64.dll bu yamanın yerine geçebileceği bir Bink dosyası değil (başka bir mod ya da farklı bir Bink sürümü olabilir). Ona dokunulmadı.";
+                d.Message = Bink + " bu yamanın yerine geçebileceği bir Bink dosyası değil (başka bir mod ya da farklı bir Bink sürümü olabilir). Ona dokunulmadı.";
                 return d;
             }
             d.Ok = true;
@@ -390,7 +390,7 @@ namespace TrYama
             // When updating, the backup already holds the original and is left untouched.
             if (d.State != PatchState.Installed)
             {
-                log(@"Özgün Bink dosyası yedekleniyor...");
+                log("Özgün Bink dosyası yedekleniyor...");
                 byte[] orig = File.ReadAllBytes(binkPath);
                 origSha = Sha256(orig);
                 WriteVerified(bakPath, orig, origSha);
@@ -572,11 +572,8 @@ namespace TrYama
                     string r = di.RootDirectory.FullName;
                     // The empty entry probes the game folder directly under the drive root.
                     string[] rest = { "Program Files (x86)", "Program Files", "Games", "Battle.net", "" };
-                    for (int i = 0; i < rest.Length; i++)
-                    {
-                        string root = rest[i];
-                        probe(Path.Combine(Path.Combine(r, root), GameFolder));
-                    }
+                    foreach (string parent in rest)
+                        probe(Path.Combine(Path.Combine(r, parent), GameFolder));
                 }
                 catch { }
             }
@@ -593,9 +590,8 @@ namespace TrYama
             string root = NormalizeRoot(dir);
             sb.AppendLine("klasor: " + root);
             string[] probe = { Exe, Bink, Backup, Table, UninstallerName };
-            for (int i = 0; i < probe.Length; i++)
+            foreach (string name in probe)
             {
-                string name = probe[i];
                 string p = Path.Combine(root ?? "", name);
                 if (!File.Exists(p)) { sb.AppendLine(name + ": yok"); continue; }
                 long n = new FileInfo(p).Length;
