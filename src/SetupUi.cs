@@ -5,13 +5,12 @@ namespace TrYama
     using System.Threading;
     using System.Windows.Forms;
 
-    /// <summary>Setup window.</summary>
+    /// <summary>
+    /// The setup window. It finds the game folder, checks it, and runs apply, disable or remove on
+    /// a worker thread.
+    /// </summary>
     internal sealed class SetupForm : Form
     {
-        /// <summary>
-        /// SetupForm is the setup window. It finds the game folder, checks it, and runs apply,
-        /// disable or remove on a worker thread.
-        /// </summary>
         private readonly TextBox _path = new TextBox();
         private readonly Label _status;
         private readonly Dot _dot = new Dot();
@@ -41,7 +40,7 @@ namespace TrYama
 
             Controls.Add(Theme.CloseBox(this, 900, 10));
 
-            Controls.Add(Theme.Text("Call of Duty: Black Ops Cold War".ToUpperInvariant(), Theme.Small, Theme.Muted, 425, 46, 480, 18));
+            Controls.Add(Theme.Text(Install.GameName.ToUpperInvariant(), Theme.Small, Theme.Muted, 425, 46, 480, 18));
             Controls.Add(Theme.Text("Türkçe Yama", Theme.H1, Theme.Paper, 425, 64, 480, 32));
 
             Controls.Add(Theme.Text("Oyun klasörü", Theme.Small, Theme.Muted, 425, 112, 300, 16));
@@ -60,7 +59,7 @@ namespace TrYama
                 "Oyunu her zamanki gibi İngilizce başlatın; menüler ve altyazılar Türkçe görünür.\n" +
                 "Oyun kodu ve paketleri değişmez; bink2w64.dll değişir, yanına çeviri tablosu konur.\n" +
                 "Battle.net'te Tara ve Onar yamayı kapatır; ardından kurulumu yeniden çalıştırın.\n" +
-                "Kaldırmak için oyun klasöründeki \"Turkce Yamayi Kaldir.exe\" dosyasını açın.", 425, 224, 480, 80));
+                "Kaldırmak için oyun klasöründeki \"" + Install.UninstallerName + "\" dosyasını açın.", 425, 224, 480, 80));
 
             _bar.SetBounds(425, 314, 480, 4);
             Controls.Add(_bar);
@@ -144,16 +143,13 @@ namespace TrYama
             {
                 dlg.Description = "Call of Duty Black Ops Cold War klasörünü seçin (içinde BlackOpsColdWar.exe olan)";
                 // The dialog is preset only when the typed path is an existing folder.
-                if (Directory(_path.Text)) dlg.SelectedPath = _path.Text;
+                if (FolderExists(_path.Text)) dlg.SelectedPath = _path.Text;
                 if (dlg.ShowDialog(this) == DialogResult.OK) _path.Text = dlg.SelectedPath;
             }
         }
 
-        /// <summary>
-        /// This name hides System.IO.Directory, so the full name is needed. Null, empty and any
-        /// exception all count as missing.
-        /// </summary>
-        private static bool Directory(string p) { try { return !string.IsNullOrEmpty(p) && System.IO.Directory.Exists(p); } catch { return false; } }
+        /// <summary>Null, empty and any exception all count as missing.</summary>
+        private static bool FolderExists(string p) { try { return !string.IsNullOrEmpty(p) && Directory.Exists(p); } catch { return false; } }
 
         private void Check(string error = null)
         {
@@ -251,7 +247,7 @@ namespace TrYama
 
             Controls.Add(Theme.CloseBox(this, 658, 10));
 
-            Controls.Add(Theme.Text("Call of Duty: Black Ops Cold War".ToUpperInvariant(), Theme.Small, Theme.Muted, 305, 40, 355, 18));
+            Controls.Add(Theme.Text(Install.GameName.ToUpperInvariant(), Theme.Small, Theme.Muted, 305, 40, 355, 18));
             Controls.Add(Theme.Text("Türkçe yamayı kaldır", Theme.H1, Theme.Paper, 305, 58, 355, 30));
 
             _dot.SetBounds(305, 104, 10, 10);
